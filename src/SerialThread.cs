@@ -1,0 +1,294 @@
+using System.IO.Ports;
+using System.Threading;
+
+internal class SerialThread
+{
+	private static bool _continue;
+
+	private static SerialPort _serialPort;
+
+	public static string message;
+
+	public static int messageId;
+
+	public static string comPort;
+
+	public static int baudRate;
+
+	private static string writeATOK()
+	{
+		checked
+		{
+			_serialPort.DiscardInBuffer();
+			_serialPort.DiscardOutBuffer();
+			_serialPort.Write("AT\r\n");
+			Thread.Sleep(1000);
+			string result = Read("AT\r\n").ToLower();
+			return result;
+		}
+	}
+
+	private static bool Connect()
+	{
+		_serialPort.ReadTimeout = 15000;
+		_serialPort.WriteTimeout = 1000;
+		baudRate = 9600;
+		_serialPort.BaudRate = baudRate;
+		message = "Connecting at 9600...";
+		messageId = 1;
+		if (_serialPort.IsOpen)
+		{
+			_serialPort.Close();
+			Thread.Sleep(1000);
+		}
+		_serialPort.Open();
+		int num = 0;
+		string text = "";
+		do
+		{
+			num = checked(num + 1);
+			if (text.Contains("ok"))
+			{
+				break;
+			}
+			Thread.Sleep(1000);
+			text = writeATOK();
+		}
+		while (num < 2);
+		if (!text.Contains("ok"))
+		{
+			message = "No signal at 9600.. trying at 19200";
+			messageId = 2;
+			baudRate = 19200;
+			_serialPort.BaudRate = baudRate;
+			_serialPort.Close();
+			Thread.Sleep(2000);
+			_serialPort.Open();
+			num = 0;
+			do
+			{
+				num = checked(num + 1);
+				if (text.Contains("ok"))
+				{
+					break;
+				}
+				text = writeATOK();
+			}
+			while (num < 2);
+			if (!text.Contains("ok"))
+			{
+				message = "Connection failed at 9600 and 19200 check cable and restart program";
+				messageId = 5;
+				return false;
+			}
+			message = "Connected at 19200";
+			messageId = 2;
+			return true;
+		}
+		message = "Connected at 9600";
+		messageId = 2;
+		return true;
+	}
+
+	private static string writeATZ0()
+	{
+		checked
+		{
+			_serialPort.DiscardInBuffer();
+			_serialPort.DiscardOutBuffer();
+			_serialPort.Write("ATZ0\r");
+			Thread.Sleep(1000);
+			string result = Read("ATZ0\r").ToLower();
+			return result;
+		}
+	}
+
+	private static string writeATR1(bool clearBuf)
+	{
+		checked
+		{
+			if (clearBuf)
+			{
+				_serialPort.DiscardInBuffer();
+				_serialPort.DiscardOutBuffer();
+			}
+			_serialPort.Write("ATR1\r");
+			Thread.Sleep(1000);
+			string result = Read("ATR1\r").ToLower();
+			return result;
+		}
+	}
+
+	private static string writeATL1()
+	{
+		checked
+		{
+			_serialPort.DiscardInBuffer();
+			_serialPort.DiscardOutBuffer();
+			_serialPort.Write("ATL1\r");
+			Thread.Sleep(1000);
+			string result = Read("ATL1\r").ToLower();
+			return result;
+		}
+	}
+
+	private static string writeATR0(bool clearBuf)
+	{
+		checked
+		{
+			if (clearBuf)
+			{
+				_serialPort.DiscardInBuffer();
+				_serialPort.DiscardOutBuffer();
+			}
+			_serialPort.Write("ATR0\r");
+			Thread.Sleep(1000);
+			string result = Read("ATR0\r").ToLower();
+			return result;
+		}
+	}
+
+	private static string writeATC0(bool clearBuf)
+	{
+		checked
+		{
+			if (clearBuf)
+			{
+				_serialPort.DiscardInBuffer();
+				_serialPort.DiscardOutBuffer();
+			}
+			_serialPort.Write("ATC0\r");
+			Thread.Sleep(1000);
+			string result = Read("ATC0\r").ToLower();
+			return result;
+		}
+	}
+
+	public static string Read(string input)
+	{
+		string text = "";
+		string text2 = text;
+		string text3 = text;
+		int bytesToRead = _serialPort.BytesToRead;
+		checked
+		{
+			int num = input.Length + 2;
+			if (bytesToRead > 0)
+			{
+				do
+				{
+					int num2 = num;
+					num = num2 - 1;
+					if (num2 > 0)
+					{
+						text3 += _serialPort.ReadChar();
+					}
+					else
+					{
+						text2 = text2 + "" + (char)_serialPort.ReadChar();
+					}
+					bytesToRead = _serialPort.BytesToRead;
+				}
+				while (bytesToRead > 0);
+			}
+			return text2;
+		}
+	}
+
+	public static void Read()
+	{
+		checked
+		{
+			while (true)
+			{
+				_serialPort.ReadByte();
+			}
+		}
+	}
+
+	public static void Open()
+	{
+		_serialPort = new SerialPort();
+		_serialPort.PortName = comPort;
+		_serialPort.BaudRate = baudRate;
+		_serialPort.Parity = Parity.None;
+		_serialPort.DataBits = 8;
+		_serialPort.StopBits = StopBits.One;
+		_serialPort.Handshake = Handshake.None;
+		_serialPort.RtsEnable = true;
+		if (Connect())
+		{
+			Thread.Sleep(5000);
+			message = "Resetting to factory..";
+			messageId = 1;
+			checked
+			{
+				if (writeATZ0().Contains("ok"))
+				{
+					message = "Reset to factory ok.. reconnecting";
+					messageId = 1;
+					_serialPort.Close();
+					Thread.Sleep(1000);
+					Thread.Sleep(1000);
+					if (Connect())
+					{
+						message = "Setting to slave...";
+						messageId = 1;
+						if (writeATR1(true).Contains("ok"))
+						{
+							message = "Slave set OK...";
+							messageId = 1;
+							Thread.Sleep(1000);
+							message = "Disabling flow control...";
+							messageId = 1;
+							if (writeATC0(true).Contains("ok"))
+							{
+								message = "FLow control disabled OK - waiting for reset...";
+								messageId = 1;
+								Thread.Sleep(5000);
+								message = "Setting to 9600...";
+								messageId = 1;
+								if (writeATL1().Contains("ok"))
+								{
+									message = "9600 set OK...";
+									messageId = 4;
+									_serialPort.Close();
+								}
+								else
+								{
+									message = "Failed to set 9600 - check cable and restart program";
+									messageId = 5;
+									_serialPort.Close();
+								}
+							}
+							else
+							{
+								message = "Failed to disable flow control - check cable and restart program";
+								messageId = 5;
+								_serialPort.Close();
+							}
+						}
+						else
+						{
+							message = "Failed to set slave - check cable and restart program";
+							messageId = 5;
+							_serialPort.Close();
+						}
+					}
+					else
+					{
+						message = "Failed to set slave - check cable and restart program";
+						messageId = 5;
+						_serialPort.Close();
+					}
+				}
+				else
+				{
+					message = "Failed to reset to factory - check cable and restart program";
+					messageId = 5;
+					_serialPort.Close();
+				}
+			}
+		}
+	}
+}
