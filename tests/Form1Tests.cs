@@ -71,8 +71,7 @@ namespace MibeVio.Tests
 		[Fact]
 		public void FailsWhenTheModuleAnswersAtNeither9600Nor19200()
 		{
-			string output;
-			Label label = Configure(38400, out output);
+			Label label = Configure(38400, out _);
 			Assert.Equal("Connection failed at 9600 and 19200 check cable and restart program", label.Text);
 			Assert.Equal(Color.Red, label.ForeColor);
 		}
