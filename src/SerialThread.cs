@@ -23,8 +23,7 @@ internal class SerialThread
 			_serialPort.DiscardOutBuffer();
 			_serialPort.Write("AT\r\n");
 			Thread.Sleep(1000);
-			string result = Read("AT\r\n").ToLower();
-			return result;
+			return Read("AT\r\n").ToLower();
 		}
 	}
 
@@ -98,8 +97,7 @@ internal class SerialThread
 			_serialPort.DiscardOutBuffer();
 			_serialPort.Write("ATZ0\r");
 			Thread.Sleep(1000);
-			string result = Read("ATZ0\r").ToLower();
-			return result;
+			return Read("ATZ0\r").ToLower();
 		}
 	}
 
@@ -114,8 +112,7 @@ internal class SerialThread
 			}
 			_serialPort.Write("ATR1\r");
 			Thread.Sleep(1000);
-			string result = Read("ATR1\r").ToLower();
-			return result;
+			return Read("ATR1\r").ToLower();
 		}
 	}
 
@@ -127,8 +124,7 @@ internal class SerialThread
 			_serialPort.DiscardOutBuffer();
 			_serialPort.Write("ATL1\r");
 			Thread.Sleep(1000);
-			string result = Read("ATL1\r").ToLower();
-			return result;
+			return Read("ATL1\r").ToLower();
 		}
 	}
 
@@ -143,8 +139,7 @@ internal class SerialThread
 			}
 			_serialPort.Write("ATR0\r");
 			Thread.Sleep(1000);
-			string result = Read("ATR0\r").ToLower();
-			return result;
+			return Read("ATR0\r").ToLower();
 		}
 	}
 
@@ -159,8 +154,7 @@ internal class SerialThread
 			}
 			_serialPort.Write("ATC0\r");
 			Thread.Sleep(1000);
-			string result = Read("ATC0\r").ToLower();
-			return result;
+			return Read("ATC0\r").ToLower();
 		}
 	}
 
