@@ -160,32 +160,29 @@ internal class SerialThread
 
 	public static string Read(string input)
 	{
-		string text = "";
-		string text2 = text;
-		string text3 = text;
+		string response = "";
+		string echo = "";
 		int bytesToRead = _serialPort.BytesToRead;
 		checked
 		{
-			int num = input.Length + 2;
+			int echoLength = input.Length + 2;
 			if (bytesToRead > 0)
 			{
 				do
 				{
-					int num2 = num;
-					num = num2 - 1;
-					if (num2 > 0)
+					if (echoLength-- > 0)
 					{
-						text3 += _serialPort.ReadChar();
+						echo += _serialPort.ReadChar();
 					}
 					else
 					{
-						text2 = text2 + "" + (char)_serialPort.ReadChar();
+						response += (char)_serialPort.ReadChar();
 					}
 					bytesToRead = _serialPort.BytesToRead;
 				}
 				while (bytesToRead > 0);
 			}
-			return text2;
+			return response;
 		}
 	}
 
