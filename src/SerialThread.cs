@@ -41,20 +41,20 @@ internal class SerialThread
 			Thread.Sleep(1000);
 		}
 		_serialPort.Open();
-		int num = 0;
-		string text = "";
+		int attempts = 0;
+		string response = "";
 		do
 		{
-			num = checked(num + 1);
-			if (text.Contains("ok"))
+			attempts++;
+			if (response.Contains("ok"))
 			{
 				break;
 			}
 			Thread.Sleep(1000);
-			text = writeATOK();
+			response = writeATOK();
 		}
-		while (num < 2);
-		if (!text.Contains("ok"))
+		while (attempts < 2);
+		if (!response.Contains("ok"))
 		{
 			message = "No signal at 9600.. trying at 19200";
 			messageId = 2;
@@ -63,18 +63,18 @@ internal class SerialThread
 			_serialPort.Close();
 			Thread.Sleep(2000);
 			_serialPort.Open();
-			num = 0;
+			attempts = 0;
 			do
 			{
-				num = checked(num + 1);
-				if (text.Contains("ok"))
+				attempts++;
+				if (response.Contains("ok"))
 				{
 					break;
 				}
-				text = writeATOK();
+				response = writeATOK();
 			}
-			while (num < 2);
-			if (!text.Contains("ok"))
+			while (attempts < 2);
+			if (!response.Contains("ok"))
 			{
 				message = "Connection failed at 9600 and 19200 check cable and restart program";
 				messageId = 5;
